@@ -2,7 +2,6 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization.Json;
 using System.Text;
-using SYRIVO.Net.Client45;
 using Xunit;
 
 namespace SYRIVO.Net.Client45.Tests
