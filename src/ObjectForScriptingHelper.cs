@@ -67,7 +67,7 @@ namespace SYRIVO.Net.Client45
                     string dbg = HandleMessage(ref sData).Replace("\\", "\\\\"); // damit die Backslashs von Pfadangaben nicht dem JSON-Parser verlorengehen
                     if (!sOrg.StartsWith("H_") || !dbg.StartsWith("[") || !dbg.EndsWith("]"))
                     {
-                        dbg = '"' + dbg + '"';
+                        dbg = '"' + dbg.Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t") + '"';
                     } 
                     string retMsg = "{\"type\":\"say\",\"data\":" + dbg + ",\"callID\":" + sCallID + "}";
 
@@ -146,7 +146,7 @@ namespace SYRIVO.Net.Client45
                 }
                 catch (Exception ex)
                 {
-                    dbg = dbg + "<ER>LeseDatei Fehler!: " + ex.ToString();
+                    dbg = "<ER>LeseDatei Fehler!: " + ex.ToString();
                 }
             }
 
@@ -168,7 +168,7 @@ namespace SYRIVO.Net.Client45
                 }
                 catch (Exception ex)
                 {
-                    dbg = dbg + "<ER>LeseDatei Fehler!: " + ex.ToString();
+                    dbg = "<ER>LeseDatei Fehler!: " + ex.ToString();
                 }
             }
 
@@ -195,7 +195,7 @@ namespace SYRIVO.Net.Client45
                 }
                 catch (Exception ex)
                 {
-                    dbg = dbg + "<ER>LeseOrdner Fehler!: " + ex.ToString();
+                    dbg = "<ER>LeseOrdner Fehler!: " + ex.ToString();
                 }
             }
 
@@ -222,7 +222,7 @@ namespace SYRIVO.Net.Client45
                 }
                 catch (Exception ex)
                 {
-                    dbg = dbg + "<ER>LeseOrdner Fehler!: " + ex.ToString();
+                    dbg = "<ER>LeseOrdner Fehler!: " + ex.ToString();
                 }
             }
 
@@ -255,7 +255,7 @@ namespace SYRIVO.Net.Client45
                 }
                 catch (Exception ex)
                 {
-                    dbg = dbg + "<ER>LeseDatei Fehler!: " + ex.ToString();
+                    dbg = "<ER>LeseDatei Fehler!: " + ex.ToString();
                 }
             }
 
@@ -277,7 +277,7 @@ namespace SYRIVO.Net.Client45
                 }
                 catch (Exception ex)
                 {
-                    dbg = dbg + "<ER>LeseDatei Fehler!: " + ex.ToString();
+                    dbg = "<ER>LeseDatei Fehler!: " + ex.ToString();
                 }
             }
 
@@ -299,7 +299,7 @@ namespace SYRIVO.Net.Client45
                 }
                 catch (Exception ex)
                 {
-                    dbg = dbg + "<ER>LöscheVerzecihnis Fehler!: " + ex.ToString();
+                    dbg = "<ER>LöscheVerzecihnis Fehler!: " + ex.ToString();
                 }
             }
 
@@ -362,7 +362,7 @@ namespace SYRIVO.Net.Client45
                     s = Path.Combine(s, ".s");
                     Directory.CreateDirectory(s);
                     File.SetAttributes(s, FileAttributes.Hidden | FileAttributes.System);
-                    dbg = Convert.ToBase64String(System.IO.File.ReadAllBytes(Path.Combine(s, TextHelper.word1_a(szData))));
+                    dbg = Convert.ToBase64String(System.IO.File.ReadAllBytes(SharePathFile(s, TextHelper.word1_a(szData))));
                 }
                 catch (Exception ex)
                 {
@@ -385,13 +385,14 @@ namespace SYRIVO.Net.Client45
                     {
                         var ser = new DataContractJsonSerializer(typeof(FileMeta));
                         FileMeta fm = (FileMeta)ser.ReadObject(ms);
+                        string sFile = SharePathFile(sSharePath, fm.FileName);
+                        Byte[] d = Convert.FromBase64String(gData);
                         Byte[] b = Encoding.UTF8.GetBytes(TextHelper.word1_a(szData) + Environment.NewLine);
                         FileStream fs = File.Open(Path.Combine(sSharePath, "s"), FileMode.Append, FileAccess.Write);
                         fs.Write(b, 0, b.Length);
                         fs.Close();
-                        FileStream fr = File.Open(Path.Combine(sSharePath, fm.FileName), FileMode.Create, FileAccess.Write);
-                        b = Convert.FromBase64String(gData);
-                        fr.Write(b, 0, b.Length);
+                        FileStream fr = File.Open(sFile, FileMode.Create, FileAccess.Write);
+                        fr.Write(d, 0, d.Length);
                         fr.Close();
                     }
                     dbg = "OK";
@@ -428,9 +429,9 @@ namespace SYRIVO.Net.Client45
                     sw.Close();
                     File.Delete(Path.Combine(sSharePath, "s"));
                     File.Move(Path.Combine(sSharePath, "sn"), Path.Combine(sSharePath, "s"));
-                    if (File.Exists(Path.Combine(sSharePath, TextHelper.word1_a(szData))))
+                    if (File.Exists(SharePathFile(sSharePath, TextHelper.word1_a(szData))))
                     {
-                        File.Delete(Path.Combine(sSharePath, TextHelper.word1_a(szData)));
+                        File.Delete(SharePathFile(sSharePath, TextHelper.word1_a(szData)));
                     }
                     dbg = "OK";
                 }
@@ -510,7 +511,7 @@ namespace SYRIVO.Net.Client45
                                 {
                                     var fn = oc.Children().OfType<JProperty>().First(x => (x.Name == "fn")).Value;
                                     var text = oc.Children().OfType<JProperty>().First(x => (x.Name == "txt")).Value;
-                                    File.Copy(Path.Combine(sSharePath, fn.ToString()), Path.Combine(Path.GetTempPath(), fn.ToString() + ".btnet"), true);
+                                    File.Copy(SharePathFile(sSharePath, fn.ToString()), Path.Combine(Path.GetTempPath(), fn.ToString() + ".btnet"), true);
                                     sMsg = sMsg + text.ToString() + "\n";
                                     m.AddAttachment(Path.Combine(Path.GetTempPath(), fn.ToString() + ".btnet"));
                                     oc = oc.Next as JContainer;
@@ -584,6 +585,17 @@ namespace SYRIVO.Net.Client45
             }
 
             return dbg;
+        }
+
+        // Dateien der Ablage nur innerhalb des Ordners .s
+        private static string SharePathFile(string sSharePath, string fn)
+        {
+            string s = Path.GetFullPath(Path.Combine(sSharePath, fn));
+            if (!s.StartsWith(Path.GetFullPath(sSharePath) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+            {
+                throw new UnauthorizedAccessException("Datei außerhalb der Ablage: " + fn);
+            }
+            return s;
         }
 
         private static string TranslatePath(string s)

@@ -53,7 +53,7 @@ namespace SYRIVO.Net.Client45
             int x = s.IndexOf("\r");
             if (x > -1)
             {
-                return s.Substring(x + 2);
+                return s.Substring(s.Length > x + 1 && s[x + 1] == '\n' ? x + 2 : x + 1);
             }
             else
             {
