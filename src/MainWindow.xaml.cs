@@ -158,7 +158,7 @@ namespace SYRIVO.Net.Client45
             if (naviUri != null)
             {
                 ObjectForScriptingHelper obj = new ObjectForScriptingHelper(this.Browser);
-                this.Browser.ObjectForScripting = (object)obj;
+                this.Browser.ObjectForScripting = obj;
                 this.Browser.Navigating += Browser_Navigating;
                 this.Browser.Navigate(naviUri);
             }
